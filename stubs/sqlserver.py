@@ -57,7 +57,8 @@ def query(d, kind):
 	return 'INSERT INTO %s (%s) VALUES (@%s)' % (proc, ', '.join(args), ', @'.join(args)), args
 
 def text(s):
-	return b'\xff\xff' if s is None else struct.pack('<H', len(u(str(s)))) + u(str(s))
+	b = u(str(s))
+	return b'\xff\xff' if s is None else struct.pack('<H', len(b)) + b
 
 def rows(cur):
 	out = struct.pack('<BH', 0x81, len(cur.description))
